@@ -233,7 +233,7 @@ namespace DALDAZA
                     {
                         case "GetTime":
                             Debug.WriteInfo("+++GetTime start");
-                            msg = limitCounter.GetStatsForCurentUser("del_me");
+                            msg = limitCounter.GetStatsForCurrentUser_0();
                             FileServer.SendMessageToFile(answersFile, msg);
                             Debug.WriteInfo("+++GetTime stop Raport: " + msg);
                             break;
@@ -248,7 +248,7 @@ namespace DALDAZA
                             string answercode = FileServer.SendMessageToFile(commandsFile, answersFile, "GetCode");
                             Debug.WriteInfo("Serwer - pisze do Answer GetCode i czytam z command");
 
-                            Increase increase = limitCounter.IncreaseXMLFile.TestCode("USERNAME", answercode, limitCounter);
+                            Increase increase = limitCounter.IncreaseXMLFile.TestCode(limitCounter.GetCurrentSessionUserName(), answercode, limitCounter);
                             if (increase != null)
                             {
 
@@ -267,12 +267,14 @@ namespace DALDAZA
                             limitCounter.ServiceIsPaused = true;
                             FileServer.SendMessageToFile(answersFile, "ok");
                             Debug.WriteInfo("+++Stan zmieniony na PAUSE (" + limitCounter.ServiceIsPaused.ToString() + ")");
+                            AppLog.WriteEventEntry("Wstrzymano naliczanie limitu", System.Diagnostics.EventLogEntryType.Information, AppLog.LogAction.PauseCounting);
                             break;
                         case "Start":
                             Debug.WriteInfo("+++Otrzymalem komunikat START");
                             limitCounter.ServiceIsPaused = false;
                             FileServer.SendMessageToFile(answersFile, "ok");
                             Debug.WriteInfo("+++Stan zmieniony na START (" + limitCounter.ServiceIsPaused.ToString() + ")");
+                            AppLog.WriteEventEntry("Wznowiono naliczanie limitu", System.Diagnostics.EventLogEntryType.Information, AppLog.LogAction.ResumeCounting);
                             break;
                         default:
                             Debug.WriteInfo("+++Nieznany komunikat!");

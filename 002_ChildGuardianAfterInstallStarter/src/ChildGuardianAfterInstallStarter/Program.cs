@@ -129,9 +129,9 @@ namespace ChildGuardianAfterInstallStarter
         Console.WriteLine("T");
         Microsoft.Win32.RegistryKey zRkReg = Microsoft.Win32.Registry.LocalMachine;
       
-        if (zRkReg.OpenSubKey("Software\\AllaTix\\ReaInsDat") == null)
+        if (zRkReg.OpenSubKey("Software\\AllaTix\\ReaInsMed") == null)
         {
-          zRkReg.CreateSubKey("Software\\AllaTix\\ReaInsDat").SetValue("ReaInsDat", Rijndael.EncryptSimple(DateTime.Today.ToString("yyyy-MM-dd")));
+          zRkReg.CreateSubKey("Software\\AllaTix\\ReaInsMed").SetValue("ReaInsDat", Rijndael.EncryptSimple(DateTime.Today.ToString("yyyy-MM-dd")));
           res += "Register OK - created ok";
         
         }

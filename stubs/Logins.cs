@@ -1,0 +1,30 @@
+// Part of the stand-ins for System.Management and Cassia: the logins of this machine, as `who` lists them.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+
+internal static class Logins
+{
+    /// <summary>
+    /// The logins that `who` lists: name, line, date, time and the other columns that the options ask for.
+    /// </summary>
+    internal static List<string[]> Who(string options)
+    {
+        ProcessStartInfo info = new ProcessStartInfo("who", options) { UseShellExecute = false, RedirectStandardOutput = true };
+        using (Process who = Process.Start(info))
+        {
+            string output = who.StandardOutput.ReadToEnd();
+            who.WaitForExit();
+            return output.Split('\n').Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Where(f => f.Length >= 4).ToList();
+        }
+    }
+
+    /// <summary>
+    /// The newest login, the one that holds the console; of logins in the same minute the one listed last.
+    /// </summary>
+    internal static string[] Newest(List<string[]> logins)
+    {
+        return logins.OrderBy(w => w[2] + " " + w[3]).LastOrDefault();
+    }
+}
