@@ -7,24 +7,24 @@ using System.Linq;
 internal static class Logins
 {
     /// <summary>
-    /// The logins that `who` lists: name, line, date, time and the other columns that the options ask for.
+    /// The logins that `who -u` lists: name, line, date, time, idle, pid and comment.
     /// </summary>
-    internal static List<string[]> Who(string options)
+    internal static List<string[]> Who()
     {
-        ProcessStartInfo info = new ProcessStartInfo("who", options) { UseShellExecute = false, RedirectStandardOutput = true };
+        ProcessStartInfo info = new ProcessStartInfo("who", "-u") { UseShellExecute = false, RedirectStandardOutput = true };
         using (Process who = Process.Start(info))
         {
             string output = who.StandardOutput.ReadToEnd();
             who.WaitForExit();
-            return output.Split('\n').Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Where(f => f.Length >= 4).ToList();
+            return output.Split('\n').Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Where(f => f.Length >= 6).ToList();
         }
     }
 
     /// <summary>
-    /// The newest login, the one that holds the console; of logins in the same minute the one listed last.
+    /// The newest login, the one that holds the console; of logins in the same minute the one with the later process.
     /// </summary>
     internal static string[] Newest(List<string[]> logins)
     {
-        return logins.OrderBy(w => w[2] + " " + w[3]).LastOrDefault();
+        return logins.OrderBy(w => w[2] + " " + w[3]).ThenBy(w => int.Parse(w[5])).LastOrDefault();
     }
 }

@@ -59,7 +59,7 @@ namespace Cassia
         /// </summary>
         public IList<ITerminalServicesSession> GetSessions()
         {
-            List<string[]> logins = Logins.Who("-u");
+            List<string[]> logins = Logins.Who();
             string[] newest = Logins.Newest(logins);
             return logins.Select(w => (ITerminalServicesSession)new Session(w[0], int.Parse(w[5]),
                 w == newest ? ConnectionState.Active : ConnectionState.Disconnected)).ToList();

@@ -205,7 +205,7 @@ namespace System.Management
             switch (className.ToLowerInvariant())
             {
                 case "win32_computersystem":
-                    List<string[]> logins = Logins.Who("");
+                    List<string[]> logins = Logins.Who();
                     return new[] { Make("Name", Environment.MachineName, "UserName", logins.Count == 0 ? null : Environment.MachineName + "\\" + Logins.Newest(logins)[0]) };
                 case "win32_process":
                     return Processes();
@@ -213,7 +213,7 @@ namespace System.Management
                     return File.ReadAllLines("/etc/passwd").Select(l => l.Split(':')).Where(f => f.Length > 4)
                         .Select(f => Make("Name", f[0], "FullName", f[4].Split(',')[0], "Domain", Environment.MachineName));
                 case "win32_loggedonuser":
-                    return Logins.Who("").Select(w => Make("Antecedent", "\\\\.\\root\\cimv2:Win32_Account.Domain=\"" + Environment.MachineName + "\",Name=\"" + w[0] + "\""));
+                    return Logins.Who().Select(w => Make("Antecedent", "\\\\.\\root\\cimv2:Win32_Account.Domain=\"" + Environment.MachineName + "\",Name=\"" + w[0] + "\""));
                 case "win32_processor":
                     return new[] { Make("ProcessorId", MachineId().Substring(0, 16)) };
                 case "win32_logicaldisk":

@@ -15,7 +15,7 @@ namespace ChildGuardianAfterInstallStarter
 
             Button closeButton = new Button() { Text = "Zamknij", Dock = DockStyle.Bottom };
             closeButton.Click += (sender, e) => Close();
-            TextBox reportTextBox = new TextBox() { Text = msg, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
+            TextBox reportTextBox = new TextBox() { Text = msg, Multiline = true, ReadOnly = true, TabStop = false, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
             Controls.Add(reportTextBox);
             Controls.Add(closeButton);
         }
