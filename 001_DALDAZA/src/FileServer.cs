@@ -67,7 +67,10 @@ namespace DALDAZA
                 using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                 {
                     string msg = new StreamReader(stream).ReadToEnd().Trim();
-                    stream.SetLength(0);
+                    if (msg != "")
+                    {
+                        stream.SetLength(0);
+                    }
                     return msg;
                 }
             }
