@@ -125,11 +125,6 @@ namespace System.Management
             this.objects = objects.ToList();
         }
 
-        public int Count
-        {
-            get { return objects.Count; }
-        }
-
         public IEnumerator<ManagementObject> GetEnumerator()
         {
             return objects.GetEnumerator();
@@ -206,18 +201,18 @@ namespace System.Management
             {
                 case "win32_computersystem":
                     List<string[]> logins = Logins.Who();
-                    return new[] { Make("Name", Environment.MachineName, "UserName", logins.Count == 0 ? null : Environment.MachineName + "\\" + Logins.Newest(logins)[0]) };
+                    return new[] { Make("UserName", logins.Count == 0 ? null : Environment.MachineName + "\\" + Logins.Newest(logins)[0]) };
                 case "win32_process":
                     return Processes();
                 case "win32_useraccount":
                     return File.ReadAllLines("/etc/passwd").Select(l => l.Split(':')).Where(f => f.Length > 4)
-                        .Select(f => Make("Name", f[0], "FullName", f[4].Split(',')[0], "Domain", Environment.MachineName));
+                        .Select(f => Make("Name", f[0], "FullName", f[4].Split(',')[0]));
                 case "win32_loggedonuser":
                     return Logins.Who().Select(w => Make("Antecedent", "\\\\.\\root\\cimv2:Win32_Account.Domain=\"" + Environment.MachineName + "\",Name=\"" + w[0] + "\""));
                 case "win32_processor":
                     return new[] { Make("ProcessorId", MachineId().Substring(0, 16)) };
                 case "win32_logicaldisk":
-                    return new[] { Make("DeviceID", "C:", "VolumeSerialNumber", MachineId().Substring(24, 8)) };
+                    return new[] { Make("VolumeSerialNumber", MachineId().Substring(24, 8)) };
                 default:
                     throw new ManagementException("Invalid class: " + className);
             }
@@ -258,7 +253,7 @@ namespace System.Management
                     string uid = File.ReadAllLines(Path.Combine(dir, "status")).First(l => l.StartsWith("Uid:")).Split('\t')[1];
                     string owner;
                     users.TryGetValue(uid, out owner);
-                    list.Add(Make("ProcessId", (uint)pid, "Name", name, "ExecutablePath", ExecutablePath(dir),
+                    list.Add(Make("Name", name, "ExecutablePath", ExecutablePath(dir),
                         "SessionId", uint.Parse(rest[3]), "Owner", owner ?? uid));
                 }
                 catch (IOException)
