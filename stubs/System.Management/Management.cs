@@ -253,8 +253,9 @@ namespace System.Management
                     string uid = File.ReadAllLines(Path.Combine(dir, "status")).First(l => l.StartsWith("Uid:")).Split('\t')[1];
                     string owner;
                     users.TryGetValue(uid, out owner);
+                    // as on Windows: root's processes belong to SYSTEM, and those with no terminal (daemons, like services) to session 0
                     list.Add(Make("Name", name, "ExecutablePath", ExecutablePath(dir),
-                        "SessionId", uint.Parse(rest[3]), "Owner", owner ?? uid));
+                        "SessionId", rest[4] == "0" ? 0u : uint.Parse(rest[3]), "Owner", uid == "0" ? "SYSTEM" : owner ?? uid));
                 }
                 catch (IOException)
                 {

@@ -68,6 +68,20 @@ namespace ChildGuardian.Tests
         }
 
         [Fact]
+        public void LoggedOnUserTestFindsOnlyTheConsoleUser()
+        {
+            Constans.UserTest = Constans.UserTestType.LoggedOnUser;
+            try
+            {
+                Assert.Equal(new[] { "KASIA" }, LocalComputer.GetActiveUsers());
+            }
+            finally
+            {
+                Constans.UserTest = Constans.UserTestType.ComputerSystem;
+            }
+        }
+
+        [Fact]
         public void UserWithoutLimitIsNotCountedNorLoggedOff()
         {
             Machine.WriteLimit("ola", 1);
