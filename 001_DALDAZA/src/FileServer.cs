@@ -32,11 +32,22 @@ namespace DALDAZA
         }
 
         /// <summary>
-        /// Writes the message into the file
+        /// Writes the message into the file; while the other side holds the file to take its message, tries again
         /// </summary>
         public static void SendMessageToFile(string file, string message)
         {
-            File.WriteAllText(file, message);
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    File.WriteAllText(file, message);
+                    return;
+                }
+                catch (IOException) when (i < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         /// <summary>
