@@ -46,7 +46,9 @@ namespace DALDAZA
                     int flags = (int)e.Properties["UserFlags"].Value;
                     l.Add(new Dictionary(e.Name.ToUpper(), (e.Username == null ? "" : e.Username.ToUpper())));
                 }
+                e.Dispose();
             }
+            dirEntry.Dispose();
             return l;
         }
 
@@ -110,11 +112,15 @@ namespace DALDAZA
             dirEntry.Path = "WinNT://" + Environment.MachineName + ",computer";
             //podaje name grupy a group wskazuje na ze to grupa  i wywoluje metode members
             //ktora zwraca wszystkich uzytkownikow w parze plus name gruop
-            foreach (object o in (System.Collections.IEnumerable)dirEntry.Children.Find(groupName, "group").Invoke("members", null))
+            DirectoryEntry group = dirEntry.Children.Find(groupName, "group");
+            foreach (object o in (System.Collections.IEnumerable)group.Invoke("members", null))
             {
                 DirectoryEntry de = new DirectoryEntry(o);
                 l.Add(de.Name.ToUpper());
+                de.Dispose();
             }
+            group.Dispose();
+            dirEntry.Dispose();
             return l;
         }
 
@@ -343,7 +349,7 @@ namespace DALDAZA
                         String[] OwnerInfo = new String[2];
                         queryObj.InvokeMethod("GetOwner", (object[])OwnerInfo);
 
-                        if (l.Exists(x => x == OwnerInfo[0].ToUpper()) == false)
+                        if (OwnerInfo[0] != null && l.Exists(x => x == OwnerInfo[0].ToUpper()) == false)
                         {
                             l.Add(OwnerInfo[0].ToUpper());
                         }
@@ -374,7 +380,7 @@ namespace DALDAZA
                             String[] OwnerInfo = new String[2];
                             queryObj.InvokeMethod("GetOwner", (object[])OwnerInfo);
 
-                            if ((OwnerInfo[0].ToUpper() != "SYSTEM") && (OwnerInfo[1].ToUpper() != "WINDOW MANAGER"))
+                            if ((OwnerInfo[0] != null) && (OwnerInfo[0].ToUpper() != "SYSTEM") && (OwnerInfo[1].ToUpper() != "WINDOW MANAGER"))
                             {
                                 if (l.Exists(x => x == OwnerInfo[0].ToUpper()) == false)
                                 {
@@ -410,8 +416,8 @@ namespace DALDAZA
                     {
                         String[] OwnerInfo = new String[2];
                         queryObj.InvokeMethod("GetOwner", (object[])OwnerInfo);
-                        string user = OwnerInfo[0].ToString().ToUpper();
-                        if (l.Exists(x => x == user) == false)
+                        string user = OwnerInfo[0] == null ? null : OwnerInfo[0].ToUpper();
+                        if (user != null && l.Exists(x => x == user) == false)
                         {
                             l.Add(OwnerInfo[0].ToUpper());
                         }
@@ -438,7 +444,8 @@ namespace DALDAZA
 
                     if (queryObj["Antecedent"] != null)
                     {
-                        l.Add(queryObj.ToString());
+                        string antecedent = queryObj["Antecedent"].ToString();
+                        l.Add(antecedent.Substring(antecedent.IndexOf("Name=\"") + 6).TrimEnd('"').ToUpper());
 
 
                     }

@@ -179,6 +179,10 @@ namespace DALDAZA
                 {
 
                     Debug.WriteInfo("Wait For Questions error loop(2): "+ex.Message);
+                    if (pipeServer != null)
+                    {
+                        pipeServer.Close();
+                    }
                 }
 
 

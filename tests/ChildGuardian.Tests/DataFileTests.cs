@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Reflection;
 using DALDAZA;
 using Xunit;
 
@@ -23,6 +25,22 @@ namespace ChildGuardian.Tests
             Limit limit = new LimitsXMLFile().GetLimitForUser("KASIA");
             Assert.Equal(new object[] { 90, 5, 30, "2026-12-01", "Kasia ż", 60, 120 },
                 new object[] { limit.LimitPerDayMinutes, limit.LimitUsedMinutes, limit.LimitIncreaseMinutes, limit.LimitUsedDate.ToString("yyyy-MM-dd"), limit.Description, limit.TueMinutes, limit.SatMinutes });
+        }
+
+        [Fact]
+        public void DamagedLimitFileFailsServiceStart()
+        {
+            File.WriteAllText(Path.Combine(Machine.Dir, "limit.xml"), "<Data><Limit UserName=\"" + Rijndael.EncryptSimple("KASIA") + "\" LimitPerDay=\"" + Rijndael.EncryptSimple("abc") + "\" /></Data>");
+            MethodInfo onStart = typeof(ChildGuardianService.ChildGuardianService).GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance);
+            try
+            {
+                Exception e = Assert.Throws<TargetInvocationException>(() => onStart.Invoke(new ChildGuardianService.ChildGuardianService(), new object[] { new string[0] }));
+                Assert.IsType<FormatException>(e.InnerException);
+            }
+            finally
+            {
+                AppLog.eventLog = null;
+            }
         }
 
         [Fact]

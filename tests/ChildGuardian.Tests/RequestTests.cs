@@ -52,10 +52,14 @@ namespace ChildGuardian.Tests
         {
             IncreaseXMLFile increases = new IncreaseXMLFile();
             string code = increases.GenerateNewIncrease().Code;
+            Increase expired = increases.GenerateNewIncrease();
+            expired.ExpireDate = DateTime.Today.AddDays(-1);
             increases.SaveXMLToFile();
             counter.IncreaseXMLFile.ReadXMLFromFile();
             counter.AddTime(60);
 
+            Assert.Equal("GetCode", Ask("TryIncrease"));
+            Assert.Equal("Bad", Ask(expired.Code));
             Assert.Equal("GetCode", Ask("TryIncrease"));
             Assert.Equal("OK|30", Ask(code));
             Assert.Equal(30, new DayLimitsXMLFile(new LimitsXMLFile()).GetDayLimitForUser("KASIA").LimitIncreaseMinutes);

@@ -45,19 +45,25 @@ namespace DALDAZA
 
             XmlTextReader reader = new XmlTextReader(configurationFileName);
             reader.XmlResolver = null;
-            while (reader.Read())
+            try
             {
-                if (reader.NodeType == XmlNodeType.Element && reader.Name == "DayHour")
+                while (reader.Read())
                 {
-                    string[] hours = new string[7];
-                    foreach (DayOfWeek day in Enum.GetValues(typeof(DayOfWeek)))
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "DayHour")
                     {
-                        hours[(int)day] = Rijndael.DecryptSimple(reader.GetAttribute(day.ToString().Substring(0, 3)));
+                        string[] hours = new string[7];
+                        foreach (DayOfWeek day in Enum.GetValues(typeof(DayOfWeek)))
+                        {
+                            hours[(int)day] = Rijndael.DecryptSimple(reader.GetAttribute(day.ToString().Substring(0, 3)));
+                        }
+                        dayHourList[Rijndael.DecryptSimple(reader.GetAttribute("UserName")).ToUpper()] = hours;
                     }
-                    dayHourList[Rijndael.DecryptSimple(reader.GetAttribute("UserName")).ToUpper()] = hours;
                 }
             }
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
         }
 
         /// <summary>

@@ -179,7 +179,7 @@ namespace DALDAZA
             string userN = userName;
             DayLimit dayLimit = limitCounter.DayLimitsXMLFile.GetDayLimitForUser(userN);
 
-            bool yes1 = increase != null;
+            bool yes1 = increase != null && increase.ExpireDate >= DateTime.Today;
             bool yes2 = dayLimit != null;
 
             Debug.WriteInfo("Result Code " + yes1.ToString() + " user " + yes2.ToString());

@@ -37,23 +37,29 @@ namespace DALDAZA
 
             XmlTextReader reader = new XmlTextReader(configurationFileName);
             reader.XmlResolver = null;
-            while (reader.Read())
+            try
             {
-                if (reader.NodeType == XmlNodeType.Element && reader.Name == "Settings")
+                while (reader.Read())
                 {
-                    string communicator = reader.GetAttribute("Communicator");
-                    if (communicator != null)
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "Settings")
                     {
-                        Constans.Communicator = (Constans.CommunicationType)Enum.Parse(typeof(Constans.CommunicationType), Rijndael.DecryptSimple(communicator));
-                    }
-                    string password = reader.GetAttribute("Password");
-                    if (password != null)
-                    {
-                        Constans.Password = Rijndael.DecryptSimple(password);
+                        string communicator = reader.GetAttribute("Communicator");
+                        if (communicator != null)
+                        {
+                            Constans.Communicator = (Constans.CommunicationType)Enum.Parse(typeof(Constans.CommunicationType), Rijndael.DecryptSimple(communicator));
+                        }
+                        string password = reader.GetAttribute("Password");
+                        if (password != null)
+                        {
+                            Constans.Password = Rijndael.DecryptSimple(password);
+                        }
                     }
                 }
             }
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
         }
     }
 }

@@ -45,19 +45,25 @@ namespace DALDAZA
 
             XmlTextReader reader = new XmlTextReader(configurationFileName);
             reader.XmlResolver = null;
-            while (reader.Read())
+            try
             {
-                if (reader.NodeType == XmlNodeType.Element && reader.Name == "Summary")
+                while (reader.Read())
                 {
-                    summaryList.Add(new Summary(
-                        Rijndael.DecryptSimple(reader.GetAttribute("UserName")),
-                        int.Parse(Rijndael.DecryptSimple(reader.GetAttribute("LimitPerDay"))) * 60,
-                        int.Parse(Rijndael.DecryptSimple(reader.GetAttribute("LimitUsed"))) * 60,
-                        int.Parse(Rijndael.DecryptSimple(reader.GetAttribute("LimitIncrease"))) * 60,
-                        DateTime.ParseExact(Rijndael.DecryptSimple(reader.GetAttribute("LimitUsedDate")), "yyyy-MM-dd", CultureInfo.InvariantCulture)));
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "Summary")
+                    {
+                        summaryList.Add(new Summary(
+                            Rijndael.DecryptSimple(reader.GetAttribute("UserName")),
+                            int.Parse(Rijndael.DecryptSimple(reader.GetAttribute("LimitPerDay"))) * 60,
+                            int.Parse(Rijndael.DecryptSimple(reader.GetAttribute("LimitUsed"))) * 60,
+                            int.Parse(Rijndael.DecryptSimple(reader.GetAttribute("LimitIncrease"))) * 60,
+                            DateTime.ParseExact(Rijndael.DecryptSimple(reader.GetAttribute("LimitUsedDate")), "yyyy-MM-dd", CultureInfo.InvariantCulture)));
+                    }
                 }
             }
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
         }
 
         /// <summary>

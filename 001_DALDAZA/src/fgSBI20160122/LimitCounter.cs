@@ -118,7 +118,7 @@ namespace DALDAZA
                 {
                     Debug.WriteInfo("+++AddTime for " + u.ToUpper());
 
-                    anyModification = dayLimitsXMLFile.SaveTime(u.ToUpper(), timeIncrement) || anyModification; // save only for those users, who can shutdown their OS
+                    anyModification = dayLimitsXMLFile.SaveTime(u.ToUpper(), timeIncrement); // save only for those users, who can shutdown their OS
                     if (anyModification)
                     {
                         CheckLogOutCondition(u.ToUpper());
@@ -540,38 +540,44 @@ namespace DALDAZA
             CopyFileBeforeMod();
             SaveRecentDayLimitToRegistry();
             XmlTextWriter xmlTextWriter = new XmlTextWriter(configurationFileName, Encoding.Unicode);
-            xmlTextWriter.WriteStartDocument();
-            xmlTextWriter.WriteStartElement("Data");
-            foreach (DayLimit l in dayLimitList)
+            try
             {
-                if (l.UserName != "" && limitsXMLFile.limitList.Where(x => x.UserName == l.UserName).FirstOrDefault() != null) //only for users with limit
+                xmlTextWriter.WriteStartDocument();
+                xmlTextWriter.WriteStartElement("Data");
+                foreach (DayLimit l in dayLimitList)
                 {
-                    xmlTextWriter.WriteStartElement("Limit");
-                    xmlTextWriter.WriteStartAttribute("UserName");
-                    xmlTextWriter.WriteString(Rijndael.EncryptSimple(l.UserName.ToUpper()));
-                    xmlTextWriter.WriteEndAttribute();
-                    xmlTextWriter.WriteStartAttribute("LimitPerDay");
-                    xmlTextWriter.WriteString(Rijndael.EncryptSimple((l.LimitPerDay / 60).ToString()));
-                    xmlTextWriter.WriteEndAttribute();
-                    xmlTextWriter.WriteStartAttribute("LimitUsed");
-                    xmlTextWriter.WriteString(Rijndael.EncryptSimple((l.LimitUsed / 60).ToString()));
-                    xmlTextWriter.WriteEndAttribute();
-                    xmlTextWriter.WriteStartAttribute("LimitIncrease");
-                    xmlTextWriter.WriteString(Rijndael.EncryptSimple((l.LimitIncrease / 60).ToString()));
-                    xmlTextWriter.WriteEndAttribute();
-                    xmlTextWriter.WriteStartAttribute("LimitUsedDate");
-                    xmlTextWriter.WriteString(Rijndael.EncryptSimple(l.LimitUsedDate.ToString("yyyy-MM-dd")));
-                    xmlTextWriter.WriteEndAttribute();
-                    xmlTextWriter.WriteStartAttribute("Description");
-                    xmlTextWriter.WriteString(Rijndael.EncryptSimple(l.Description));
-                    xmlTextWriter.WriteEndAttribute();
-                    xmlTextWriter.WriteEndElement();
+                    if (l.UserName != "" && limitsXMLFile.limitList.Where(x => x.UserName == l.UserName).FirstOrDefault() != null) //only for users with limit
+                    {
+                        xmlTextWriter.WriteStartElement("Limit");
+                        xmlTextWriter.WriteStartAttribute("UserName");
+                        xmlTextWriter.WriteString(Rijndael.EncryptSimple(l.UserName.ToUpper()));
+                        xmlTextWriter.WriteEndAttribute();
+                        xmlTextWriter.WriteStartAttribute("LimitPerDay");
+                        xmlTextWriter.WriteString(Rijndael.EncryptSimple((l.LimitPerDay / 60).ToString()));
+                        xmlTextWriter.WriteEndAttribute();
+                        xmlTextWriter.WriteStartAttribute("LimitUsed");
+                        xmlTextWriter.WriteString(Rijndael.EncryptSimple((l.LimitUsed / 60).ToString()));
+                        xmlTextWriter.WriteEndAttribute();
+                        xmlTextWriter.WriteStartAttribute("LimitIncrease");
+                        xmlTextWriter.WriteString(Rijndael.EncryptSimple((l.LimitIncrease / 60).ToString()));
+                        xmlTextWriter.WriteEndAttribute();
+                        xmlTextWriter.WriteStartAttribute("LimitUsedDate");
+                        xmlTextWriter.WriteString(Rijndael.EncryptSimple(l.LimitUsedDate.ToString("yyyy-MM-dd")));
+                        xmlTextWriter.WriteEndAttribute();
+                        xmlTextWriter.WriteStartAttribute("Description");
+                        xmlTextWriter.WriteString(Rijndael.EncryptSimple(l.Description));
+                        xmlTextWriter.WriteEndAttribute();
+                        xmlTextWriter.WriteEndElement();
+                    }
                 }
+                xmlTextWriter.WriteEndElement();
+                xmlTextWriter.WriteEndDocument();
+                xmlTextWriter.Flush();
             }
-            xmlTextWriter.WriteEndElement();
-            xmlTextWriter.WriteEndDocument();
-            xmlTextWriter.Flush();
-            xmlTextWriter.Close();
+            finally
+            {
+                xmlTextWriter.Close();
+            }
         }
 
         private void SaveRecentDayLimitToRegistry()
@@ -666,7 +672,7 @@ namespace DALDAZA
             Limit limit = limitsXMLFile.GetLimitForUser(userName.ToUpper());
             if (limit != null) //only for users with limit
             {
-                dayLimit = new DayLimit(limit.UserName, limit.GetLimitForToday(), 0, 0, DateTime.Now, limit.Description);
+                dayLimit = new DayLimit(limit.UserName, limit.GetLimitForToday(), 0, 0, DateTime.Now.AddHours(-Constans.NewDayStart), limit.Description);
                 dayLimitList.Add(dayLimit);
             }
             return dayLimit;

@@ -80,7 +80,15 @@ namespace ChildGuardianAfterInstallStarter
       try
       {
         AssemblyInstaller installer = new AssemblyInstaller(exe_path, arg) { UseNewContext = true };
-        installer.Install(savedState);
+        try
+        {
+          installer.Install(savedState);
+        }
+        catch
+        {
+          installer.Rollback(savedState);
+          throw;
+        }
         installer.Commit(savedState);
         res += "Successfully installed service: OK" + Environment.NewLine;
       }

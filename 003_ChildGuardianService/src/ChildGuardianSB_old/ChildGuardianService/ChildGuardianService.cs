@@ -78,6 +78,7 @@ namespace ChildGuardianService
                 DALDAZA.AppLog.WriteEventEntry("Uruchomienie limitu na komputer nie powiosło się: " + e.Message, EventLogEntryType.Error, DALDAZA.AppLog.LogAction.ServiceStart);
                 DALDAZA.Debug.WriteInfo("====================================================================");
                 DALDAZA.Debug.WriteInfo("+NIE MOZNA URUCHOMIC USŁUGI: (1) " + e.Message);
+                throw;
             }
         }
 
