@@ -7,8 +7,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
 using System.Diagnostics;
-using System.Windows.Forms;
-using System.ComponentModel;
 
 using Cassia;
 

@@ -5,7 +5,6 @@ using System.Management;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.DirectoryServices;
-using System.Threading;
 using System.Data;
 
 

@@ -1,13 +1,6 @@
 using System;
 using System.IO;
-using System.Windows.Forms;
-using System.Diagnostics;
 using System.Reflection;
-using System.Data.SqlTypes;
-using System.Timers;
-using System.ServiceProcess;
-using System.DirectoryServices;
-using System.Management;
 
 namespace DALDAZA
 {

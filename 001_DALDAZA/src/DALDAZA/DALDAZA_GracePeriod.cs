@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlTypes;
 using System.Linq;
-using System.Windows.Forms;
-using System.Diagnostics;
 
 
 namespace DALDAZA

@@ -1,10 +1,4 @@
-using System.Windows.Forms;
-using System.Data.SqlTypes;
 using System.Drawing;
-using System.Timers;
-using System.ServiceProcess;
-using System.DirectoryServices;
-using System.Management;
 
 
 namespace DALDAZA

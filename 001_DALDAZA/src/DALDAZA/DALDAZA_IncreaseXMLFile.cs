@@ -2,17 +2,9 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Linq;
-using System.Windows.Forms;
 using System.Diagnostics;
 using System.Reflection;
-using System.Data.SqlTypes;
 using System.ComponentModel;
-using System.Collections.Generic;
-using System.Timers;
-using System.ServiceProcess;
-using System.DirectoryServices;
-using System.Management;
-using System.Globalization;
 
 
 namespace DALDAZA

@@ -3,9 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Linq;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Reflection;
-using System.Globalization;
 
 namespace DALDAZA
 {

@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
-using System.Timers;
 using Timer = System.Timers.Timer;
 
 namespace ChildGuardianService

@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using System.Configuration.Install;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.ServiceProcess;
 
 namespace ChildGuardianService
 {
