@@ -428,8 +428,7 @@ namespace DALDAZA
             {
                 return;
             }
-            List<DayLimit> list = new List<DayLimit>();
-            XmlSerializer ser = new XmlSerializer(list.GetType());
+            XmlSerializer ser = new XmlSerializer(typeof(List<DayLimit>));
             List<DayLimit> readList = (List<DayLimit>)ser.Deserialize(new StringReader(limitXML));
             foreach (DayLimit s in readList)
             {
@@ -458,9 +457,7 @@ namespace DALDAZA
                 {
 
                     // ---> Start processing depending on type.
-                    XmlNodeType nodeType = reader.NodeType;
-
-                    if (nodeType == XmlNodeType.Element &&
+                    if (reader.NodeType == XmlNodeType.Element &&
                         reader.Name == "Limit")
                     {
                         DateTime limitUsedDate;

@@ -54,7 +54,6 @@ namespace DALDAZA
 
         public static List<Dictionary> GetAllUsers()
         {
-            List<Dictionary> l = new List<Dictionary>();
             return GetAllUsersWMI();
             
         }
@@ -346,7 +345,7 @@ namespace DALDAZA
                     if (queryObj["ExecutablePath"] != null)
                     {
                         String[] OwnerInfo = new String[2];
-                        queryObj.InvokeMethod("GetOwner", (object[])OwnerInfo);
+                        queryObj.InvokeMethod("GetOwner", OwnerInfo);
 
                         if (OwnerInfo[0] != null && l.Exists(x => x == OwnerInfo[0].ToUpper()) == false)
                         {
@@ -371,13 +370,12 @@ namespace DALDAZA
                     if (queryObj["ExecutablePath"] != null)
                     {
                         
-                        String lsessionId = queryObj["SessionId"].ToString();
                         int sessionId = 0;
-                        int.TryParse(lsessionId, out sessionId);
+                        int.TryParse(queryObj["SessionId"].ToString(), out sessionId);
                         if (!sessionsInspected.Contains(sessionId))
                         {
                             String[] OwnerInfo = new String[2];
-                            queryObj.InvokeMethod("GetOwner", (object[])OwnerInfo);
+                            queryObj.InvokeMethod("GetOwner", OwnerInfo);
 
                             if ((OwnerInfo[0] != null) && (OwnerInfo[0].ToUpper() != "SYSTEM") && (OwnerInfo[1].ToUpper() != "WINDOW MANAGER"))
                             {
@@ -414,7 +412,7 @@ namespace DALDAZA
                     if (queryObj["ExecutablePath"] != null)
                     {
                         String[] OwnerInfo = new String[2];
-                        queryObj.InvokeMethod("GetOwner", (object[])OwnerInfo);
+                        queryObj.InvokeMethod("GetOwner", OwnerInfo);
                         string user = OwnerInfo[0] == null ? null : OwnerInfo[0].ToUpper();
                         if (user != null && l.Exists(x => x == user) == false)
                         {

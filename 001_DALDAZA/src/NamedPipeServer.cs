@@ -74,11 +74,7 @@ namespace DALDAZA
                     StreamWriter sr = new StreamWriter(pipeServer);
                     StreamReader reader = new StreamReader(pipeServer);
 
-                    String msg = "";
-
-
-
-                    msg = reader.ReadLine();
+                    String msg = reader.ReadLine();
 
                     switch (msg)
                     {
@@ -197,9 +193,8 @@ namespace DALDAZA
             while (listenNext)
             {
                 //do komunikacji w tym przypadku używamy pliku.
-                string pathstring = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                string commandsFile = System.IO.Path.Combine(pathstring, "commands.txt");
-                string answersFile = System.IO.Path.Combine(pathstring, "answers.txt");
+                string commandsFile = Constans.CommandsFile;
+                string answersFile = Constans.AnswersFile;
 
 
 

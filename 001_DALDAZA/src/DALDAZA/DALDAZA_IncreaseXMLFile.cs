@@ -57,8 +57,7 @@ namespace DALDAZA
             while (reader.Read())
             {
                 // Do some work here on the data.
-                XmlNodeType nType = reader.NodeType;
-                if (nType == XmlNodeType.Element && reader.Name == "Increase")
+                if (reader.NodeType == XmlNodeType.Element && reader.Name == "Increase")
                 {
                     DateTime parsedExpireDate;
                     if (!DateTime.TryParseExact((Rijndael.DecryptSimple(reader.GetAttribute("ExpireDate"))), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out parsedExpireDate))
@@ -168,8 +167,7 @@ namespace DALDAZA
                    increaseList.Where(i => i.Code == message).FirstOrDefault();
 
 
-            string userN = userName;
-            DayLimit dayLimit = limitCounter.DayLimitsXMLFile.GetDayLimitForUser(userN);
+            DayLimit dayLimit = limitCounter.DayLimitsXMLFile.GetDayLimitForUser(userName);
 
             bool yes1 = increase != null && increase.ExpireDate >= DateTime.Today;
             bool yes2 = dayLimit != null;

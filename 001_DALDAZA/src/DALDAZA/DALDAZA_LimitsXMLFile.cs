@@ -69,8 +69,7 @@ namespace DALDAZA
                 while (reader.Read())
                 {
                     // Do some work here on the data.
-                    XmlNodeType nType = reader.NodeType;
-                    if (nType == XmlNodeType.Element && reader.Name == "Limit")
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "Limit")
                     {
 
                         // Add to the bindinglist always uppercase userName

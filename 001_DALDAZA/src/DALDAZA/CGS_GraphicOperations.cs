@@ -7,9 +7,7 @@ namespace DALDAZA
     {
         public static Image ClipImage(Image image, Rectangle rect)
         {
-            Rectangle newImString = rect;
-            Bitmap resultImage2 = ((Bitmap)image).Clone(newImString, image.PixelFormat);
-            return resultImage2;
+            return ((Bitmap)image).Clone(rect, image.PixelFormat);
         }
 
 
