@@ -71,7 +71,7 @@ namespace DALDAZA
 
 
 
-                    StreamWriter sr = new StreamWriter(pipeServer);
+                    StreamWriter writer = new StreamWriter(pipeServer);
                     StreamReader reader = new StreamReader(pipeServer);
 
                     String msg = reader.ReadLine();
@@ -80,12 +80,12 @@ namespace DALDAZA
                     {
                         case "GetTime":
                             Debug.WriteInfo("+++GetTime start");
-                            sr.WriteLine("OK");
-                            sr.Flush();
+                            writer.WriteLine("OK");
+                            writer.Flush();
                             msg = reader.ReadLine();
                             string czasy = limitCounter.GetStatsForCurentUser(msg.ToUpper());
-                            sr.WriteLine(czasy);
-                            sr.Flush();
+                            writer.WriteLine(czasy);
+                            writer.Flush();
 
                             Thread.Sleep(1000);
 
@@ -96,8 +96,8 @@ namespace DALDAZA
                         case "RereadConfig":
                             Debug.WriteInfo("+++RereadConfig start");
                             limitCounter.PauseWritingConfig();
-                            sr.WriteLine("ok");
-                            sr.Flush();
+                            writer.WriteLine("ok");
+                            writer.Flush();
                             Thread.Sleep(1000);
                             pipeServer.Disconnect();
                             pipeServer.Close();
@@ -106,13 +106,13 @@ namespace DALDAZA
                         case "TryIncrease":
                             Debug.WriteInfo("+++Increase start");
                             Debug.WriteInfo("Sending GetCode");
-                            sr.WriteLine("GetCode");
-                            sr.Flush();
+                            writer.WriteLine("GetCode");
+                            writer.Flush();
                             msg = reader.ReadLine();
                             Debug.WriteInfo("Received code");
                             Debug.WriteInfo("Sending GetUser");
-                            sr.WriteLine("GetUser");
-                            sr.Flush();
+                            writer.WriteLine("GetUser");
+                            writer.Flush();
                             string user = reader.ReadLine();
                             Debug.WriteInfo("Received "+user);
 
@@ -120,14 +120,14 @@ namespace DALDAZA
                             if (increase != null)
                             {
 
-                                sr.WriteLine("OK|" + increase.Time);
+                                writer.WriteLine("OK|" + increase.Time);
                             }
                             else
                             {
 
-                                sr.WriteLine("Bad");
+                                writer.WriteLine("Bad");
                             }
-                            sr.Flush();
+                            writer.Flush();
 
 
                             Thread.Sleep(1000);
@@ -139,8 +139,8 @@ namespace DALDAZA
                         case "Pause":
                             Debug.WriteInfo("+++Otrzymalem komunikat PAUSE");
                             limitCounter.ServiceIsPaused = true;
-                            sr.WriteLine("ok");
-                            sr.Flush();
+                            writer.WriteLine("ok");
+                            writer.Flush();
                             Thread.Sleep(1000);
 
                             pipeServer.Disconnect();
@@ -151,8 +151,8 @@ namespace DALDAZA
                         case "Start":
                             Debug.WriteInfo("+++Otrzymalem komunikat START");
                             limitCounter.ServiceIsPaused = false;
-                            sr.WriteLine("ok");
-                            sr.Flush();
+                            writer.WriteLine("ok");
+                            writer.Flush();
                             Thread.Sleep(1000);
                             pipeServer.Disconnect();
                             pipeServer.Close();
@@ -161,8 +161,8 @@ namespace DALDAZA
                             break;
                         default:
                             Debug.WriteInfo("+++Nieznany komunikat!");
-                            sr.WriteLine("Sorry - not proper command");
-                            sr.Flush();
+                            writer.WriteLine("Sorry - not proper command");
+                            writer.Flush();
                             Thread.Sleep(1000);
                             pipeServer.Disconnect();
                             pipeServer.Close();

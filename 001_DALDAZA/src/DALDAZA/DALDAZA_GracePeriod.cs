@@ -20,7 +20,7 @@ namespace DALDAZA
         public DateTime LastDateTimeLogoffAppLog = DateTime.Now.AddHours(-1);
         public int UsedGracePeriodTime = 0;
 
-        public bool IsItGracePeriod(string currenUserName, int timeToAdd1)
+        public bool IsItGracePeriod(string currenUserName, int timeToAdd)
         {
             GracePeriodUser gracePeriodUser = PreviousUserNameList.Where(g => g.UserName == currenUserName).FirstOrDefault();
 
